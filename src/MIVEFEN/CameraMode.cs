@@ -1,0 +1,8 @@
+namespace MIVEFEN
+{
+    public enum CameraMode
+    {
+        VR,
+        Desktop
+    }
+}

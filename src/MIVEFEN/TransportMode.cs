@@ -1,0 +1,8 @@
+namespace MIVEFEN
+{
+    public enum TransportMode
+    {
+        Slave,
+        Master
+    }
+}
