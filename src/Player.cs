@@ -67,14 +67,15 @@ public static class Player
 		foreach(string token in tokens)
 		{
 			KeyCode key;
+			float value;
 			string [] pair = token.Split('=');
 			if(Enum.TryParse(token, out key) && Enum.IsDefined(key))
 			{
 				keys.Add(key);
 			}
-			else if(pair.Length == 2 && pair[0].StartsWith("Mouse"))
+			else if(pair.Length == 2 && pair[0].StartsWith("Mouse") && float.TryParse(pair[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
 			{
-				axes["Mouse " + pair[0].Substring(5)] = float.Parse(pair[1], CultureInfo.InvariantCulture);
+				axes["Mouse " + pair[0].Substring(5)] = value;
 			}
 			else if(token != "screen")
 			{

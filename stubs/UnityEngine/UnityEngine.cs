@@ -391,7 +391,7 @@ namespace UnityEngine
 		{
 			this.width  = width;
 			this.height = height;
-			pixels      = new byte[Math.Max(0, width * height * 4)];
+			pixels      = new byte[width * height * 4];
 		}
 
 		public void Apply()
