@@ -37,7 +37,7 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object
 		{
-			return Engine.objects(true).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+			return Engine.components(true).OfType<T>().FirstOrDefault();
 		}
 	}
 
@@ -506,10 +506,10 @@ namespace UnityEngine
 			due.ForEach(b => b.started = true);
 			call(due, "Start");
 			guarded(uiEvents);
-			call(behaviours(true).Where(b => b.enabled).ToList(), "Update");
-			foreach(Camera camera in objects(true).SelectMany(g => g.components).OfType<Camera>().Where(c => c.enabled).ToList())
+			call(behaviours(true).Where(b => b.enabled), "Update");
+			foreach(Camera camera in components(true).OfType<Camera>().Where(c => c.enabled).ToList())
 			{
-				call(camera.gameObject.components.OfType<MonoBehaviour>().Where(b => b.enabled).ToList(), "OnPreRender");
+				call(camera.gameObject.components.OfType<MonoBehaviour>().Where(b => b.enabled), "OnPreRender");
 			}
 			if(screen)
 			{
@@ -525,8 +525,8 @@ namespace UnityEngine
 
 		public static void Quit()
 		{
-			call(behaviours(false).Where(b => b.awoken).ToList(), "OnApplicationQuit");
-			call(behaviours(false).Where(b => b.awoken).ToList(), "OnDestroy");
+			call(behaviours(false).Where(b => b.awoken), "OnApplicationQuit");
+			call(behaviours(false).Where(b => b.awoken), "OnDestroy");
 		}
 
 		internal static IEnumerable<GameObject> objects(bool activeOnly)
@@ -534,9 +534,14 @@ namespace UnityEngine
 			return roots.ToList().SelectMany(t => t.gameObject.tree(activeOnly));
 		}
 
+		internal static IEnumerable<Component> components(bool activeOnly)
+		{
+			return objects(activeOnly).SelectMany(g => g.components);
+		}
+
 		static IEnumerable<MonoBehaviour> behaviours(bool activeOnly)
 		{
-			return objects(activeOnly).SelectMany(g => g.components).OfType<MonoBehaviour>();
+			return components(activeOnly).OfType<MonoBehaviour>();
 		}
 
 		/// <summary>
