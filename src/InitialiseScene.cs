@@ -233,9 +233,10 @@ public class InitialiseScene : MonoBehaviour
 			{
 				focusEnabled_ = true;
 				// float.Parse and ushort.Parse below throw on malformed values, which aborts
-				// parsing of the remaining arguments.
-				focusSize_    = float.Parse(Args[argsIndex + 1]);
-				offFocusDB_   = float.Parse(Args[argsIndex + 2]);
+				// parsing of the remaining arguments. Focus values take a dot decimal whatever the
+				// machine's regional setting.
+				focusSize_    = float.Parse(Args[argsIndex + 1], System.Globalization.CultureInfo.InvariantCulture);
+				offFocusDB_   = float.Parse(Args[argsIndex + 2], System.Globalization.CultureInfo.InvariantCulture);
 			}
 				
 			else if(Args[argsIndex] == "-transport" && argsIndex + 1 < Args.Length)

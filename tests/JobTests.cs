@@ -48,10 +48,22 @@ public class JobTests
 	/// </summary>
 	static string Run(string input, params string[] args)
 	{
+		return RunUnder(null, input, args);
+	}
+
+	/// <summary>
+	/// Run, under the locale when one is given (LC_ALL), else under the test's own.
+	/// </summary>
+	static string RunUnder(string locale, string input, params string[] args)
+	{
 		var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
 		start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
 		args.ToList().ForEach(start.ArgumentList.Add);
 		start.Environment["MIVEFEN_CLIENT_VIDEO"] = Clip;
+		if(locale != null)
+		{
+			start.Environment["LC_ALL"] = locale;
+		}
 		using Process player = Process.Start(start);
 		// The first frame only asks for the playback scene, so the input starts a frame later.
 		player.StandardInput.Write("\n" + input);
@@ -128,6 +140,8 @@ public class JobTests
 		string malformed = Run("", "-transport", "master", "-focus", "wide", "-6", "-video", Quoted(Clip));
 		Assert.Contains("FormatException", malformed);
 		Assert.DoesNotContain("decoder: create", malformed);
+		// A comma-decimal locale still reads the dot decimal.
+		Assert.Contains("decoder: focus size 2.5 off-focus -6 dB", RunUnder("de_DE.UTF-8", "", "-transport", "master", "-focus", "2.5", "-6", "-video", Quoted(Clip)));
 	}
 
 	[Fact]
