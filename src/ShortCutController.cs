@@ -17,7 +17,7 @@ public class ShortCutController : MonoBehaviour
 
 			foreach(Camera c in cams)
 			{
-				c.transform.localRotation = new Quaternion(0.0f, 0.0f, 0.0f, 1.0f);
+				c.transform.localRotation = Quaternion.identity;
 			}
 
 			MouseLook [] look = GetComponentsInChildren<MouseLook>();

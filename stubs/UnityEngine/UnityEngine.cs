@@ -172,7 +172,7 @@ namespace UnityEngine
 	{
 		internal Transform parent_;
 		internal List<Transform> children = new List<Transform>();
-		public Quaternion localRotation = new Quaternion(0f, 0f, 0f, 1f);
+		public Quaternion localRotation = Quaternion.identity;
 
 		/// <summary>
 		/// Moving an object under a parent takes it from wherever it was: the scene's roots or
@@ -246,6 +246,8 @@ namespace UnityEngine
 			this.z = z;
 			this.w = w;
 		}
+
+		public static readonly Quaternion identity = new Quaternion(0f, 0f, 0f, 1f);
 
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{
