@@ -24,7 +24,6 @@ class Utils
 			}
 		}
 
-		string news = new string(character_buffer);
-		return news.Split('\n');
+		return new string(character_buffer).Split('\n');
 	}
 }
